@@ -78,6 +78,14 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 			set { numVolumeEdit.Value = value; }
 		}
 
+		/// <summary>
+		/// The voice picked in the list, null while the list is empty.
+		/// </summary>
+		public SpObjectToken SelectedTTSVoice
+		{
+			get { return m_SelectedTTSVoice; }
+		}
+
 
 		private void VoiceParameters_Load(object sender, EventArgs e)
 		{
@@ -210,48 +218,12 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 
 					while (!m_StopPreview)
 					{
-						// The token list is reread on every pass, so a voice picked during the
-						// preview is used on the next repetition.
-						ISpeechObjectTokens voices = voice.GetVoices(string.Empty, string.Empty);
-						foreach (SpObjectToken voiceToken in voices)
-						{
-							if (voiceToken.Id == m_SelectedTTSVoice.Id)
-							{
-								voice.Voice = voiceToken;
-								break;
-							}
-						}
-
-						SpMemoryStream stream = new SpMemoryStream();
-						// Set Rate and Volume
-						voice.Rate = m_Speed;
-						voice.Volume = m_Volume;
-						voice.AudioOutputStream = stream;
 						// SVSFIsXML makes SAPI parse the preview text as XML markup rather than
 						// speak it literally.
-						int stremamNum = voice.Speak(m_Text, SpeechVoiceSpeakFlags.SVSFIsXML);
-						bool result = voice.WaitUntilDone(-1);
-						// Rewind the memory stream before GetData reads it.
-						object obj = stream.Seek(0, SpeechStreamSeekPositionType.SSSPTRelativeToStart);
-
-						byte[] buffer = (byte[])stream.GetData();
-						int scanStart = 0;
-						int n = buffer.Length;
-						// Minimum wait before repeating: 88200 bytes gives 2000 ms.
+						m_PreviewBuffer = SpeakToBuffer(voice, m_SelectedTTSVoice.Id, m_Speed, m_Volume, m_Text, SpeechVoiceSpeakFlags.SVSFIsXML);
+						int n = m_PreviewBuffer.Length / 2;
+						// Minimum wait before repeating: 88200 bytes of speech gives 2000 ms.
 						int ms = (int)((n / 44100.0) * 1000);
-						// Each two-byte sample is written twice in a row, so the output doubles.
-						// Input a b c d becomes a b a b c d c d.
-						m_PreviewBuffer = new byte[n * 2];
-						long m_PreviewBufferPos = 0;
-						for (int pos = scanStart; pos < (n / 2); pos++)
-						{
-							m_PreviewBuffer[m_PreviewBufferPos] = buffer[pos * 2];
-							m_PreviewBuffer[m_PreviewBufferPos + 2] = m_PreviewBuffer[m_PreviewBufferPos];
-							m_PreviewBufferPos += 1;
-							m_PreviewBuffer[m_PreviewBufferPos] = buffer[(pos * 2) + 1];
-							m_PreviewBuffer[m_PreviewBufferPos + 2] = m_PreviewBuffer[m_PreviewBufferPos];
-							m_PreviewBufferPos += 3;
-						}
 
 						DateTime m_StartDate = DateTime.Now;
 						m_StreamBufferHandler.PreviewStreamBuffer(m_PreviewBuffer);
@@ -277,6 +249,53 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 			{
 			}
 			OnPreviewFinished(this);
+		}
+
+		/// <summary>
+		/// Speaks text into memory with the voice whose token Id is voiceId (SAPI's default voice if
+		/// none has it) and returns the samples doubled, as the host plays them.
+		/// </summary>
+		internal static byte[] SpeakToBuffer(SpVoice voice, string voiceId, int speed, int volume, string text, SpeechVoiceSpeakFlags flags)
+		{
+			// The token list is reread on every call, so a voice picked during the
+			// preview is used on the next repetition.
+			ISpeechObjectTokens voices = voice.GetVoices(string.Empty, string.Empty);
+			foreach (SpObjectToken voiceToken in voices)
+			{
+				if (voiceToken.Id == voiceId)
+				{
+					voice.Voice = voiceToken;
+					break;
+				}
+			}
+
+			SpMemoryStream stream = new SpMemoryStream();
+			// Set Rate and Volume
+			voice.Rate = speed;
+			voice.Volume = volume;
+			voice.AudioOutputStream = stream;
+			int stremamNum = voice.Speak(text, flags);
+			bool result = voice.WaitUntilDone(-1);
+			// Rewind the memory stream before GetData reads it.
+			object obj = stream.Seek(0, SpeechStreamSeekPositionType.SSSPTRelativeToStart);
+
+			byte[] buffer = (byte[])stream.GetData();
+			int scanStart = 0;
+			int n = buffer.Length;
+			// Each two-byte sample is written twice in a row, so the output doubles.
+			// Input a b c d becomes a b a b c d c d.
+			byte[] hostBuffer = new byte[n * 2];
+			long hostBufferPos = 0;
+			for (int pos = scanStart; pos < (n / 2); pos++)
+			{
+				hostBuffer[hostBufferPos] = buffer[pos * 2];
+				hostBuffer[hostBufferPos + 2] = hostBuffer[hostBufferPos];
+				hostBufferPos += 1;
+				hostBuffer[hostBufferPos] = buffer[(pos * 2) + 1];
+				hostBuffer[hostBufferPos + 2] = hostBuffer[hostBufferPos];
+				hostBufferPos += 3;
+			}
+			return hostBuffer;
 		}
 
 		void SetPreviewText()
