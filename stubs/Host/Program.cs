@@ -2,6 +2,7 @@
 // window, hands it a sound-buffer handler that writes each buffer as a WAV file, and shows it.
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using ZalriDor.MorphVOX.PluginInterface;
 using ZalriDor.MorphVOXProPlugin.TextToVoicePlugin;
@@ -21,7 +22,7 @@ namespace Host
 
 		public void PreviewStreamBuffer(byte[] buffer)
 		{
-			string path = Path.Combine(m_Folder, string.Format("speech-{0}.wav", ++m_Count));
+			string path = Path.Combine(m_Folder, string.Format("speech-{0}.wav", Interlocked.Increment(ref m_Count)));
 			using (BinaryWriter writer = new BinaryWriter(File.Create(path)))
 			{
 				writer.Write(new char[] { 'R', 'I', 'F', 'F' });
