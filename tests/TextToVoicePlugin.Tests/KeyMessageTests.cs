@@ -156,6 +156,7 @@ namespace TextToVoicePlugin.Tests
 					dlg.TheItem = item;
 					dlg.Show();
 					Desktop.Hold("v", 300);
+					Assert.Equal("V", Desktop.Find<Label>(dlg, "lblKeyInputPreview").Text);
 					Desktop.Find<Button>(dlg, "btnCancel").PerformClick();
 
 					Assert.Same(item, dlg.TheItem);

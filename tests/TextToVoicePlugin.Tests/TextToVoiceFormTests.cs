@@ -161,6 +161,17 @@ namespace TextToVoicePlugin.Tests
 			Assert.Equal(2, SettingsManager.Instance.VoiceSpeed);
 			Assert.Equal(60, SettingsManager.Instance.VoiceVolume);
 			Assert.Equal("en-us", SettingsManager.Instance.LastTTSVoice);
+
+			// Owned by another window than the main one, the dialog has no handler to stop.
+			using (Form other = new Form())
+			using (VoiceParameters alone = new VoiceParameters())
+			{
+				other.Show();
+				alone.Show(other);
+				Desktop.Find<Button>(alone, "btnTest").PerformClick();
+				Desktop.Pump(() => false, 300);
+				alone.Close();
+			}
 		}
 
 		[Fact]

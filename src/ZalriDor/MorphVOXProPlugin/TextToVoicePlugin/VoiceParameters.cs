@@ -97,7 +97,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 			// The stream handler comes from the owning TextToVoiceForm, so the dialog must be
 			// shown with that form as owner before the preview can play.
 			Form ownerForm = Owner as Form;
-			if (ownerForm != null)
+			if (ownerForm is TextToVoiceForm)
 			{
 				TextToVoiceForm parent = ownerForm as TextToVoiceForm;
 				m_StreamBufferHandler = parent.FormatInfo;
@@ -196,7 +196,10 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 		public void StopTalking()
 		{
 			m_StopPreview = true;
-			m_StreamBufferHandler.StopStreamBuffer();
+			if (m_StreamBufferHandler != null)
+			{
+				m_StreamBufferHandler.StopStreamBuffer();
+			}
 			if (m_PreviewThread != null)
 			{
 				// Interrupt wakes the worker from Thread.Sleep. Join waits at most 250 ms, then

@@ -303,6 +303,11 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                                 currentkeys.RemoveAt(i);
                             }
                         }
+                        // drop the modifiers let go since, unless the caller keeps the keys sticky
+                        if (stickyKeys == false)
+                        {
+                            this.Keys.RemoveAll(k => ignoredKeys.Contains((SharpDX.DirectInput.Key)k) && !currentkeys.Contains((SharpDX.DirectInput.Key)k));
+                        }
                         // append current keys not in Keys to Keys
                         foreach (SharpDX.DirectInput.Key currk in currentkeys)
                         {

@@ -58,6 +58,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                     lblKeyInputPreview.ForeColor = Color.DarkGray;
                 }
             }
+            dlg.Dispose();
             ValidateOKButton();
         }
         private void OkCklick(object sender, EventArgs e)

@@ -30,6 +30,8 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
 
         private void OnLoad(object sender, EventArgs e)
         {
+            // Sticky polling keeps the previous capture's keys; each capture starts from none.
+            KeyMesssageHandler.Instance.Keys.Clear();
             pollTimer.Start();
         }
         private void OnPollTick(object sender, EventArgs e)
