@@ -228,14 +228,14 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 						// Minimum wait before repeating: 88200 bytes of speech gives 2000 ms.
 						int ms = (int)((n / 44100.0) * 1000);
 
-						DateTime m_StartDate = DateTime.Now;
+						DateTime startDate = DateTime.Now;
 						m_StreamBufferHandler.PreviewStreamBuffer(m_PreviewBuffer);
 						TimeSpan elapsed = new TimeSpan();
 						// Wait while the host plays or until the estimated time has passed,
 						// polling every 20 ms and leaving at once on stop.
 						while (m_StreamBufferHandler.IsPlayingAsync() || elapsed.TotalMilliseconds < ms)
 						{
-							elapsed = DateTime.Now - m_StartDate;
+							elapsed = DateTime.Now - startDate;
 							if (m_StopPreview)
 							{
 								break;

@@ -89,9 +89,9 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             if (createDirs == true) { if (Directory.Exists(versionsDirectory) == false) { DirectoryInfo DI = Directory.CreateDirectory(versionsDirectory); } }
             string moduleDirectory = Path.Combine(versionsDirectory, "KeyMessages");
             if (createDirs == true) { if (!Directory.Exists(moduleDirectory)) { DirectoryInfo DI = Directory.CreateDirectory(moduleDirectory); } }
-            string modulePlguinDirectory = Path.Combine(moduleDirectory, "KeyMessages");
-            if (createDirs == true) { if (Directory.Exists(modulePlguinDirectory) == false) { DirectoryInfo DI = Directory.CreateDirectory(modulePlguinDirectory); } }
-            return modulePlguinDirectory;
+            string modulePluginDirectory = Path.Combine(moduleDirectory, "KeyMessages");
+            if (createDirs == true) { if (Directory.Exists(modulePluginDirectory) == false) { DirectoryInfo DI = Directory.CreateDirectory(modulePluginDirectory); } }
+            return modulePluginDirectory;
         }
 
         public void InitKeyWatchers()
@@ -226,16 +226,16 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                         foreach (SharpDX.DirectInput.Key key in state.PressedKeys)
                         {
                             SharpDX.DirectInput.Key key2 = key;
-                            bool pressell = true;
+                            bool keepKey = true;
                             foreach (SharpDX.DirectInput.Key navkey in NavKeys)
                             {
                                 if (key2 == navkey)
                                 {
-                                    pressell = false;
+                                    keepKey = false;
                                     break;
                                 }
                             }
-                            if (pressell == true)
+                            if (keepKey == true)
                             {
                                 currentkeys.Add(key2);
                             }
@@ -262,16 +262,16 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                         SharpDX.DirectInput.Key newInput = (SharpDX.DirectInput.Key)0;
                         foreach (SharpDX.DirectInput.Key curr in currentkeys)
                         {
-                            bool isnew = false;
+                            bool isModifier = false;
                             foreach (SharpDX.DirectInput.Key ign in ignoredKeys)
                             {
                                 if (ign == curr)
                                 {
-                                    isnew = true;
+                                    isModifier = true;
                                     break;
                                 }
                             }
-                            if (isnew == false)
+                            if (isModifier == false)
                             {
                                 newInput = curr;
                             }
@@ -288,17 +288,17 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                         // Keep only the modifiers in the currentKeys collection
                         for (int i = currentkeys.Count() - 1; i >= 0; i--)
                         {
-                            bool modify = false;
+                            bool isModifier = false;
                             SharpDX.DirectInput.Key current = currentkeys[i];
                             foreach (SharpDX.DirectInput.Key ign in ignoredKeys)
                             {
                                 if (current == ign)
                                 {
-                                    modify = true;
+                                    isModifier = true;
                                     break;
                                 }
                             }
-                            if (modify == false)
+                            if (isModifier == false)
                             {
                                 currentkeys.RemoveAt(i);
                             }

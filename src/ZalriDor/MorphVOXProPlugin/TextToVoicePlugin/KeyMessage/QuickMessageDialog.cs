@@ -61,7 +61,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             dlg.Dispose();
             ValidateOKButton();
         }
-        private void OkCklick(object sender, EventArgs e)
+        private void OkClick(object sender, EventArgs e)
         {
             if (_item == null)
             {
@@ -187,7 +187,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             btnOK.TabIndex = 6;
             btnOK.Text = "OK";
             btnOK.UseVisualStyleBackColor = true;
-            btnOK.Click += OkCklick;
+            btnOK.Click += OkClick;
             // 
             // lblKeyInputPreview
             // 
