@@ -158,17 +158,17 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin {
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                 Application.CompanyName);
             if (Directory.Exists(appDataFolder) == false) {
-                DirectoryInfo directoryInfo = Directory.CreateDirectory(appDataFolder);
+                Directory.CreateDirectory(appDataFolder);
             }
             // plugin folder
             string pluginFolder = Path.Combine(appDataFolder, SettingsManager.C_PLUGIN_FOLDER);
             if (Directory.Exists(pluginFolder) == false) {
-                DirectoryInfo directoryInfo = Directory.CreateDirectory(pluginFolder);
+                Directory.CreateDirectory(pluginFolder);
             }
             // prefs folder
             pluginFolder = Path.Combine(pluginFolder, SettingsManager.C_PREFS_FOLDER);
             if (Directory.Exists(pluginFolder) == false) {
-                DirectoryInfo directoryInfo = Directory.CreateDirectory(pluginFolder);
+                Directory.CreateDirectory(pluginFolder);
             }
             // file
             return Path.Combine(pluginFolder, SettingsManager.C_PREFS_FILE);

@@ -96,7 +96,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 
 			// The stream handler comes from the owning TextToVoiceForm, so the dialog must be
 			// shown with that form as owner before the preview can play.
-			Form ownerForm = Owner as Form;
+			Form ownerForm = Owner;
 			if (ownerForm is TextToVoiceForm)
 			{
 				TextToVoiceForm parent = ownerForm as TextToVoiceForm;
@@ -118,7 +118,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 				foreach (ISpeechObjectToken voiceToken in voices)
 				{
 					TTSVoiceHolder voxHolder = new TTSVoiceHolder(voiceToken as SpObjectToken);
-					int index = comboVoices.Items.Add(voxHolder);
+					comboVoices.Items.Add(voxHolder);
 					if (voxHolder.TTSVoice.Id == SettingsManager.Instance.LastTTSVoice)
 					{
 						// Count - 1 is the item just added, so the last voice with a matching Id
@@ -161,7 +161,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 			if (InvokeRequired)
 			{
 				PreviewFinishedHandler hic = new PreviewFinishedHandler(HideInProcessControl);
-				IAsyncResult result = BeginInvoke(hic, new Object[] { data });
+				BeginInvoke(hic, new Object[] { data });
 				return;
 			}
 			StopTalking();
@@ -205,7 +205,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 				// Interrupt wakes the worker from Thread.Sleep. Join waits at most 250 ms, then
 				// the thread reference is dropped either way.
 				m_PreviewThread.Interrupt();
-				bool joined = m_PreviewThread.Join(250);
+				m_PreviewThread.Join(250);
 				m_PreviewThread = null;
 			}
 			btnTest.Text = UiStrings.PREVIEW;
@@ -277,19 +277,18 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin
 			voice.Rate = speed;
 			voice.Volume = volume;
 			voice.AudioOutputStream = stream;
-			int stremamNum = voice.Speak(text, flags);
-			bool result = voice.WaitUntilDone(-1);
+			voice.Speak(text, flags);
+			voice.WaitUntilDone(Timeout.Infinite);
 			// Rewind the memory stream before GetData reads it.
-			object obj = stream.Seek(0, SpeechStreamSeekPositionType.SSSPTRelativeToStart);
+			stream.Seek(0, SpeechStreamSeekPositionType.SSSPTRelativeToStart);
 
 			byte[] buffer = (byte[])stream.GetData();
-			int scanStart = 0;
 			int n = buffer.Length;
 			// Each two-byte sample is written twice in a row, so the output doubles.
 			// Input a b c d becomes a b a b c d c d.
 			byte[] hostBuffer = new byte[n * 2];
 			long hostBufferPos = 0;
-			for (int pos = scanStart; pos < (n / 2); pos++)
+			for (int pos = 0; pos < (n / 2); pos++)
 			{
 				hostBuffer[hostBufferPos] = buffer[pos * 2];
 				hostBuffer[hostBufferPos + 2] = hostBuffer[hostBufferPos];

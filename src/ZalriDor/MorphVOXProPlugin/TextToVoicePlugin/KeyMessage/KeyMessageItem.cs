@@ -70,7 +70,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             {
                 if (keys.Count() > 0)
                 {
-                    int buttonnum = (int)keys.First() + 1;
+                    int buttonnum = keys.First() + 1;
                     sb.Append("Mouse Button " + buttonnum);
                 }
             }
@@ -78,7 +78,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             {
                 if (keys.Count() > 0)
                 {
-                    int buttonnum = (int)keys.First() + 1;
+                    int buttonnum = keys.First() + 1;
                     sb.Append("Joystick Button " + buttonnum);
                 }
 
@@ -87,7 +87,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             {
                 if (keys.Count() > 0)
                 {
-                    int buttonnum = (int)keys.First() + 1;
+                    int buttonnum = keys.First() + 1;
                     sb.Append("Pedal Button " + buttonnum);
                 }
             }
@@ -100,7 +100,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
 
             XmlElement Nmessage = xmlDoc.CreateElement("MessageText");
             Nmessage.InnerText = _message;
-            XmlNode NMessage = Nmsg.AppendChild(Nmessage);
+            Nmsg.AppendChild(Nmessage);
 
             XmlElement NkeyList = xmlDoc.CreateElement("KeyList");
             foreach (int k in Keys)
@@ -109,13 +109,13 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                 NK.InnerText = k.ToString();
                 NkeyList.AppendChild(NK);
             }
-            XmlNode NKeyList = Nmsg.AppendChild(NkeyList);
+            Nmsg.AppendChild(NkeyList);
 
             XmlElement Nmode = xmlDoc.CreateElement("Mode");
             Nmode.InnerText = Mode.ToString();
-            XmlNode NMode = Nmsg.AppendChild(Nmode);
+            Nmsg.AppendChild(Nmode);
 
-            XmlNode NMsg = topNode.AppendChild(Nmsg);
+            topNode.AppendChild(Nmsg);
 
         }
 

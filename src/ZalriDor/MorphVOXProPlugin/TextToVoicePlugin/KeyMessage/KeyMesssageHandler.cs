@@ -77,7 +77,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             {
                 item.StoreXML(doc, NKeyMessages);
             }
-            XmlNode Nmessages = doc.AppendChild(NKeyMessages);
+            doc.AppendChild(NKeyMessages);
 
             doc.Save(path);
         }
@@ -86,11 +86,11 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             string directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VoxSpeaker");
             if (createDirs == true) { if (Directory.Exists(directory) == false) { Directory.CreateDirectory(directory); } }
             string versionsDirectory = Path.Combine(directory, VoiceItem.GetVersionString());
-            if (createDirs == true) { if (Directory.Exists(versionsDirectory) == false) { DirectoryInfo DI = Directory.CreateDirectory(versionsDirectory); } }
+            if (createDirs == true) { if (Directory.Exists(versionsDirectory) == false) { Directory.CreateDirectory(versionsDirectory); } }
             string moduleDirectory = Path.Combine(versionsDirectory, "KeyMessages");
-            if (createDirs == true) { if (!Directory.Exists(moduleDirectory)) { DirectoryInfo DI = Directory.CreateDirectory(moduleDirectory); } }
+            if (createDirs == true) { if (!Directory.Exists(moduleDirectory)) { Directory.CreateDirectory(moduleDirectory); } }
             string modulePluginDirectory = Path.Combine(moduleDirectory, "KeyMessages");
-            if (createDirs == true) { if (Directory.Exists(modulePluginDirectory) == false) { DirectoryInfo DI = Directory.CreateDirectory(modulePluginDirectory); } }
+            if (createDirs == true) { if (Directory.Exists(modulePluginDirectory) == false) { Directory.CreateDirectory(modulePluginDirectory); } }
             return modulePluginDirectory;
         }
 
@@ -171,13 +171,12 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
             {
                 foreach (KeyMessageItem item in _items)
                 {
-                    KeyMessageItem testitem = item;
-                    if (testitem.Mode == pollitem.Mode)
+                    if (item.Mode == pollitem.Mode)
                     {
-                        if (testitem.Keys.Length == pollitem.Keys.Length)
+                        if (item.Keys.Length == pollitem.Keys.Length)
                         {
                             List<int> tmplist = new List<int>();
-                            tmplist.AddRange(testitem.Keys);
+                            tmplist.AddRange(item.Keys);
                             tmplist.Sort();
                             List<int> tmpPoll = new List<int>();
                             tmpPoll.AddRange(pollitem.Keys);
@@ -193,7 +192,7 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                             }
                             if (pollMatches == true)
                             {
-                                ret = testitem;
+                                ret = item;
                                 break;
                             }
                         }
@@ -225,11 +224,10 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                         List<SharpDX.DirectInput.Key> currentkeys = new List<SharpDX.DirectInput.Key>();
                         foreach (SharpDX.DirectInput.Key key in state.PressedKeys)
                         {
-                            SharpDX.DirectInput.Key key2 = key;
                             bool keepKey = true;
                             foreach (SharpDX.DirectInput.Key navkey in NavKeys)
                             {
-                                if (key2 == navkey)
+                                if (key == navkey)
                                 {
                                     keepKey = false;
                                     break;
@@ -237,13 +235,12 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                             }
                             if (keepKey == true)
                             {
-                                currentkeys.Add(key2);
+                                currentkeys.Add(key);
                             }
                         }
                         SharpDX.DirectInput.Key newKey = (SharpDX.DirectInput.Key)0;
-                        foreach (int oldkey1 in this.Keys)
+                        foreach (SharpDX.DirectInput.Key oldkey in this.Keys)
                         {
-                            SharpDX.DirectInput.Key oldkey = (SharpDX.DirectInput.Key)oldkey1;
                             bool ignoreold = false;
                             foreach (SharpDX.DirectInput.Key ig in ignoredKeys)
                             {
@@ -406,9 +403,8 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                 {
                     foreach (SharpDX.DirectInput.Joystick pedal in _pedals)
                     {
-                        SharpDX.DirectInput.Joystick tmp = pedal;
-                        tmp.Poll();
-                        SharpDX.DirectInput.JoystickState jstate = tmp.GetCurrentState();
+                        pedal.Poll();
+                        SharpDX.DirectInput.JoystickState jstate = pedal.GetCurrentState();
                         if (newkeyfound == false)
                         {
                             bool newinput = false;
@@ -422,12 +418,12 @@ namespace ZalriDor.MorphVOXProPlugin.TextToVoicePlugin.KeyMessage
                             if (newinput == true)
                             {
                                 newkeyfound = true;
-                                if ((DeviceMode.Pedal != _mode) || (_keyDevice != tmp.Information.InstanceGuid))
+                                if ((DeviceMode.Pedal != _mode) || (_keyDevice != pedal.Information.InstanceGuid))
                                 {
                                     this.Keys.Clear();
                                     _mode = DeviceMode.Pedal;
                                 }
-                                _keyDevice = tmp.Information.InstanceGuid;
+                                _keyDevice = pedal.Information.InstanceGuid;
                                 for (int i = 0; (i < jstate.Buttons.Length) && (i < 128); i++)
                                 {
                                     if (jstate.Buttons[i] == true)
